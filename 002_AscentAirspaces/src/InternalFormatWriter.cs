@@ -101,7 +101,7 @@ namespace Ascent.Airspaces
                 // ceiling in the output reflect the correction.
                 Processing.AltitudesCorrector.Correct(seg);
                 Precise.Segment segment = PreciseAlgorithm.FromOpenAir(seg);
-                if (segment is Precise.Polygon)
+                if (segment.Type == Structures.SegmentType.Polygon)
                 {
                     if (simplificationAlgorithm != null)
                     {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ClipperLib;
 using System.IO;
 
 namespace Ascent.Airspaces.Internal

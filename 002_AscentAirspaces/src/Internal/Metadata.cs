@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Text;
-using ClipperLib;
 using System.IO;
 
 namespace Ascent.Airspaces.Internal

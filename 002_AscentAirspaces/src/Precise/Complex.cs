@@ -35,5 +35,18 @@ namespace Ascent.Airspaces.Precise
 		{
 			Original.CalculateBoundingBox();
 		}
+
+		/// <summary>
+		/// Like the bounds, follows Original.
+		/// </summary>
+		public override bool IsPointInside(LatLong point)
+		{
+			return Original.IsPointInside(point);
+		}
+
+		public override bool IsPointCloserThan(LatLong point, double distance)
+		{
+			return Original.IsPointCloserThan(point, distance);
+		}
 	}
 }

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
-using Ascent.Airspaces.OpenAir.OpenAir;
+using static Ascent.Airspaces.OpenAir.OpenAir;
 using Ascent.Airspaces.Internal;
 
 namespace Ascent.Airspaces.Precise
@@ -454,6 +454,7 @@ namespace Ascent.Airspaces.Precise
             // fixed, whatever the source orientation was.
             Polygon newCircle = Polygon.FromLatLongPoints(polyPoints);
             newCircle.CalculateOrientation();
+            CopyNameAndAltitudes(circle, newCircle);
             return newCircle;
         }
         public static List<LatLong> ApproximateArcEdge(ArcEdge arcEdge, double tolerance)
@@ -538,8 +539,19 @@ namespace Ascent.Airspaces.Precise
 
             Polygon retval = Polygon.FromLatLongPoints(newPoints);
             retval.CalculateOrientation();
+            CopyNameAndAltitudes(arcPoly, retval);
 
             return retval;
+        }
+        /// <summary>
+        /// An approximation keeps the name and limits of the segment it stands for; its Id stays
+        /// the default.
+        /// </summary>
+        private static void CopyNameAndAltitudes(Segment from, Segment to)
+        {
+            to.Name = from.Name;
+            to.MinAltitude = from.MinAltitude;
+            to.MaxAltitude = from.MaxAltitude;
         }
         public static PointF WebMercatorProject(LatLong point)
         {

@@ -28,10 +28,16 @@ namespace Ascent.Airspaces.Processing
 		private const string API_KEY = "YOUR_API_KEY";
 
 		/// <summary>
+		/// Base URL of the elevation service: the ELEVATION_API_URL environment variable when set,
+		/// else Google's
+		/// </summary>
+		private static string BaseUrl => Environment.GetEnvironmentVariable("ELEVATION_API_URL") ?? "https://maps.googleapis.com/maps/api/elevation/";
+
+		/// <summary>
 		/// Format string for Google elevation API request
 		/// </summary>
-		private const string queryTemplate = "https://maps.googleapis.com/maps/api/elevation/{0}?{1}={2}&key={3}";
-			//0 output format (json), 1 parameter name (locations), 2 request body, 3 api key
+		private const string queryTemplate = "{4}{0}?{1}={2}&key={3}";
+			//0 output format (json), 1 parameter name (locations), 2 request body, 3 api key, 4 base URL
 	
 		/// <summary>
 		/// FEET to Meters conversion factor
@@ -69,7 +75,7 @@ namespace Ascent.Airspaces.Processing
 			}
 
 			// Drops the trailing "|"; an empty point list would make the length -1 and throw.
-			return string.Format(queryTemplate, "json", "locations", sb.ToString(0, sb.Length - 1), API_KEY);
+			return string.Format(queryTemplate, "json", "locations", sb.ToString(0, sb.Length - 1), API_KEY, BaseUrl);
 		}
 
 		private static string ProcessSegment(OpenAir.OpenAir.AirspaceSegment segment)

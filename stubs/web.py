@@ -1,0 +1,82 @@
+#!/usr/bin/env python3
+"""Stand-in for the online service the airspaces library calls and that cannot be reached here:
+the elevation service that AltitudesCorrector asks for terrain heights (point the library at it
+with ELEVATION_API_URL=http://127.0.0.1:PORT/elevation/).
+
+It answers GET .../json?locations=LAT,LNG|LAT,LNG|... with, for each location, the elevation of
+the nearest sample in terrain.csv beside this file, status "OK", in the shape of the service's
+JSON reply. Standard library only.
+
+Usage: python3 stubs/web.py [--port PORT]   (port 0 picks a free one; the chosen port is printed)
+"""
+import argparse
+import json
+import os
+import sys
+from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
+from urllib.parse import parse_qs, urlsplit
+
+HERE = os.path.dirname(os.path.abspath(__file__))
+
+
+def load_terrain(path):
+    samples = []
+    with open(path) as f:
+        for line in f:
+            line = line.strip()
+            if line and not line.startswith("#"):
+                lat, lng, elevation = (float(v) for v in line.split(","))
+                samples.append((lat, lng, elevation))
+    return samples
+
+
+TERRAIN = load_terrain(os.path.join(HERE, "terrain.csv"))
+
+
+def elevation_at(lat, lng):
+    return min(TERRAIN, key=lambda s: (s[0] - lat) ** 2 + (s[1] - lng) ** 2)[2]
+
+
+def elevation_reply(query):
+    locations = parse_qs(query).get("locations", [""])[0]
+    results = []
+    for location in filter(None, locations.split("|")):
+        lat, lng = (float(v) for v in location.split(","))
+        results.append({"elevation": elevation_at(lat, lng),
+                        "location": {"lat": lat, "lng": lng},
+                        "resolution": 90.0})
+    if not results:
+        return {"results": [], "status": "INVALID_REQUEST"}
+    return {"results": results, "status": "OK"}
+
+
+class Handler(BaseHTTPRequestHandler):
+    def do_GET(self):
+        url = urlsplit(self.path)
+        if url.path.endswith("/json"):
+            self.send(200, "application/json", json.dumps(elevation_reply(url.query)).encode())
+        else:
+            self.send(404, "text/plain", b"not found")
+
+    def send(self, status, content_type, body):
+        self.send_response(status)
+        self.send_header("Content-Type", content_type)
+        self.send_header("Content-Length", str(len(body)))
+        self.end_headers()
+        self.wfile.write(body)
+
+    def log_message(self, format, *args):
+        sys.stderr.write("web.py: " + format % args + "\n")
+
+
+def main():
+    parser = argparse.ArgumentParser(description=__doc__.splitlines()[0])
+    parser.add_argument("--port", type=int, default=8765)
+    args = parser.parse_args()
+    server = ThreadingHTTPServer(("127.0.0.1", args.port), Handler)
+    print("web.py listening on 127.0.0.1:%d" % server.server_address[1], flush=True)
+    server.serve_forever()
+
+
+if __name__ == "__main__":
+    main()
