@@ -299,28 +299,28 @@ internal partial class Module1 {
             }
         }
         // The mantissa is accumulated as an integer and scaled once at the end. The double goes to
-        // offset 24, a truncated int copy to offset 20, and type tag 3 to offset 12.
+        // valuedouble, a truncated int copy to valueint, and type tag 3 (number) to type.
         value = System.Math.Pow(10, exponentSign * exponent + scale) * (sign * value);
-        *(double*)((nint)item + 24) = value;
-        *(int*)((nint)item + 20) = (int)value;
-        *(int*)((nint)item + 12) = 3;
+        item->valuedouble = value;
+        item->valueint = (int)value;
+        item->type = 3;
         return num;
     }
 
     internal static unsafe sbyte* GetItemValueString(cJSON* item)
     {
-        return ali(*(sbyte**)((nint)item + 16));
+        return ali(item->valuestring);
     }
 
     /// <summary>
-    /// Treats every byte with a value up to 32 as whitespace, not only space, tab and newlines. A
-    /// null pointer is returned unchanged.
+    /// Treats every byte from 1 to 32 as whitespace, not only space, tab and newlines, and stops at
+    /// the terminating zero. A null pointer is returned unchanged.
     /// </summary>
     internal static unsafe sbyte* SkipWhitespace(sbyte* @in)
     {
         if (@in != null)
         {
-            while ((byte)(*@in) <= 32u)
+            while (*@in != 0 && (byte)(*@in) <= 32u)
             {
                 @in = (sbyte*)((nint)@in + 1);
                 if (@in == null)
@@ -346,12 +346,12 @@ internal partial class Module1 {
     }
 
     /// <summary>
-    /// Counts by walking the next links from the first child at offset 8, so the cost grows with
+    /// Counts by walking the next links from the first child, so the cost grows with
     /// the array length. An empty array gives 0.
     /// </summary>
     internal static unsafe int cJSON_GetArraySize(cJSON* array)
     {
-        cJSON* child = *(cJSON**)((nint)array + 8);
+        cJSON* child = array->child;
         int count = 0;
         while (child != null)
         {
@@ -366,7 +366,7 @@ internal partial class Module1 {
     /// </summary>
     internal static unsafe cJSON* cJSON_GetArrayItem(cJSON* array, int item)
     {
-        cJSON* child = *(cJSON**)((nint)array + 8);
+        cJSON* child = array->child;
         while (child != null && item > 0)
         {
             item = item - 1;
@@ -381,8 +381,8 @@ internal partial class Module1 {
     /// </summary>
     internal static unsafe cJSON* cJSON_GetObjectItem(cJSON* @object, sbyte* @string)
     {
-        cJSON* child = *(cJSON**)((nint)@object + 8);
-        while (child != null && CompareIgnoreCase(*(sbyte**)((nint)child + 32), @string) != 0)
+        cJSON* child = @object->child;
+        while (child != null && CompareIgnoreCase(child->@string, @string) != 0)
         {
             child = *(cJSON**)child;
         }
@@ -396,7 +396,7 @@ internal partial class Module1 {
     internal static unsafe void LinkSiblingItems(cJSON* prev, cJSON* item)
     {
         *(cJSON**)prev = item;
-        *(cJSON**)((nint)item + 4) = prev;
+        item->prev = prev;
     }
 
     /// <summary>
@@ -405,10 +405,10 @@ internal partial class Module1 {
     /// </summary>
     internal static unsafe void cJSON_AddItemToArray(cJSON* array, cJSON* item)
     {
-        cJSON* child = *(cJSON**)((nint)array + 8);
+        cJSON* child = array->child;
         if (child == null)
         {
-            *(cJSON**)((nint)array + 8) = item;
+            array->child = item;
         }
         else
         {
@@ -417,7 +417,7 @@ internal partial class Module1 {
                 child = *(cJSON**)child;
             }
             *(cJSON**)child = item;
-            *(cJSON**)((nint)item + 4) = child;
+            item->prev = child;
         }
     }
 
@@ -433,8 +433,8 @@ internal partial class Module1 {
     internal static unsafe cJSON* cJSON_DetachItemFromObject(cJSON* @object, sbyte* @string)
     {
         int index = 0;
-        cJSON* child = *(cJSON**)((nint)@object + 8);
-        while (child != null && CompareIgnoreCase(*(sbyte**)((nint)child + 32), @string) != 0)
+        cJSON* child = @object->child;
+        while (child != null && CompareIgnoreCase(child->@string, @string) != 0)
         {
             index = index + 1;
             child = *(cJSON**)child;
@@ -458,15 +458,15 @@ internal partial class Module1 {
     internal static unsafe void cJSON_ReplaceItemInObject(cJSON* @object, sbyte* @string, cJSON* newitem)
     {
         int index = 0;
-        cJSON* child = *(cJSON**)((nint)@object + 8);
-        while (child != null && CompareIgnoreCase(*(sbyte**)((nint)child + 32), @string) != 0)
+        cJSON* child = @object->child;
+        while (child != null && CompareIgnoreCase(child->@string, @string) != 0)
         {
             index = index + 1;
             child = *(cJSON**)child;
         }
         if (child != null)
         {
-            *(sbyte**)((nint)newitem + 32) = alc(@string);
+            newitem->@string = alc(@string);
             cJSON_ReplaceItemInArray(@object, index, newitem);
         }
     }
