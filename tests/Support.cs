@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
@@ -86,23 +88,41 @@ namespace Ascent.Tests
 
     static class Ui
     {
+        static readonly System.Collections.Concurrent.BlockingCollection<Action> work = new System.Collections.Concurrent.BlockingCollection<Action>();
+
         /// <summary>
-        /// Runs a test's windows on a thread of their own, as Windows Forms wants.
+        /// Runs a test's windows on the tests' one UI thread, as the program has one (under Mono,
+        /// posts to the UI go to the first thread that had windows).
         /// </summary>
         public static void Run(Action body)
         {
-            Exception error = null;
-            var thread = new Thread(() =>
+            if (thread == null)
             {
-                try { body(); }
-                catch (Exception e) { error = e; }
-            });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-            thread.Join();
+                thread = new Thread(() =>
+                {
+                    foreach (Action next in work.GetConsumingEnumerable())
+                        next();
+                });
+                thread.IsBackground = true;
+                thread.SetApartmentState(ApartmentState.STA);
+                thread.Start();
+            }
+            Exception error = null;
+            using (var done = new ManualResetEventSlim())
+            {
+                work.Add(() =>
+                {
+                    try { body(); }
+                    catch (Exception e) { error = e; }
+                    done.Set();
+                });
+                done.Wait();
+            }
             if (error != null)
                 ExceptionDispatchInfo.Capture(error).Throw();
         }
+
+        static Thread thread;
 
         /// <summary>
         /// Handles window messages until the condition holds; fails after the timeout.
@@ -118,9 +138,56 @@ namespace Ascent.Tests
             }
         }
 
+        public static T Find<T>(Control form, string name) where T : Control
+        {
+            return (T)form.Controls.Find(name, true)[0];
+        }
+
         public static string Text(Control form, string name)
         {
-            return form.Controls.Find(name, true)[0].Text;
+            return Find<Control>(form, name).Text;
+        }
+
+        public static void Click(Control form, string name)
+        {
+            var control = Find<Control>(form, name);
+            if (control is LinkLabel link)
+                typeof(LinkLabel).GetMethod("OnLinkClicked", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(link, new object[] { new LinkLabelLinkClickedEventArgs(link.Links[0]) });
+            else
+                ((Button)control).PerformClick();
+        }
+
+        /// <summary>
+        /// Hands the next window of the given type to handle once it shows, while the caller goes on
+        /// to open it (modal windows included).
+        /// </summary>
+        public static void WhenShown(string typeName, Action<Form> handle)
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 50 };
+            timer.Tick += (sender, e) =>
+            {
+                Form form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == typeName && f.Visible);
+                if (form != null)
+                {
+                    timer.Dispose();
+                    handle(form);
+                }
+            };
+            timer.Start();
+        }
+
+        /// <summary>
+        /// Closes the next message box that shows and returns a function that gives its text.
+        /// </summary>
+        public static Func<string> CloseNextMessageBox()
+        {
+            string text = null;
+            WhenShown("MessageBoxForm", box =>
+            {
+                text = (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
+                box.DialogResult = DialogResult.OK;
+            });
+            return () => text;
         }
     }
 }

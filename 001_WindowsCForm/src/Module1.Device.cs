@@ -561,6 +561,15 @@ internal partial class Module1
     }
 
     /// <summary>
+    /// Sends the binary airspaces file at path to the device. The reply is read by
+    /// getResponseData.
+    /// </summary>
+    internal static void sendAirspacesWrite(string path)
+    {
+        SendRequest("{\"cmd\":\"airspacesWrite\",\"path\":\"" + JsonPath(path) + "\"}");
+    }
+
+    /// <summary>
     /// Opens the device pipe and writes one request; on failure the handle stays invalid and
     /// getResponseData finds no reply.
     /// </summary>

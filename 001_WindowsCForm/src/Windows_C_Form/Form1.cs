@@ -10,6 +10,7 @@ namespace Windows_C_Form
     public class Form1 : Form
     {
         private Label lblDeviceStatus;
+        private Button btnManageAirspaces;
         private bool deviceConnected;
 
         public Form1()
@@ -20,6 +21,7 @@ namespace Windows_C_Form
         private void InitializeComponent()
         {
             this.lblDeviceStatus = new System.Windows.Forms.Label();
+            this.btnManageAirspaces = new System.Windows.Forms.Button();
             this.SuspendLayout();
             //
             // lblDeviceStatus
@@ -30,10 +32,21 @@ namespace Windows_C_Form
             this.lblDeviceStatus.TabIndex = 0;
             this.lblDeviceStatus.Text = "No device connected";
             //
+            // btnManageAirspaces
+            //
+            this.btnManageAirspaces.Location = new System.Drawing.Point(12, 64);
+            this.btnManageAirspaces.Name = "btnManageAirspaces";
+            this.btnManageAirspaces.Size = new System.Drawing.Size(160, 33);
+            this.btnManageAirspaces.TabIndex = 1;
+            this.btnManageAirspaces.Text = "Manage Airspaces...";
+            this.btnManageAirspaces.UseVisualStyleBackColor = true;
+            this.btnManageAirspaces.Click += new System.EventHandler(this.btnManageAirspaces_Click);
+            //
             // Form1
             //
             this.ClientSize = new System.Drawing.Size(360, 110);
             this.Controls.Add(this.lblDeviceStatus);
+            this.Controls.Add(this.btnManageAirspaces);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
             this.MaximizeBox = false;
             this.Name = "Form1";
@@ -62,6 +75,14 @@ namespace Windows_C_Form
         {
             TimerManager.Instance.PollTimer.Enabled = false;
             TimerManager.Instance.PollTimer.Tick -= this.PollTimer_Tick;
+        }
+
+        private void btnManageAirspaces_Click(object sender, EventArgs e)
+        {
+            using (var form = new AirspacesForm())
+            {
+                form.ShowDialog(this);
+            }
         }
 
         private void PollTimer_Tick(object sender, EventArgs e)
