@@ -9,6 +9,7 @@ stubs/win32/kernel32.c) and answers one JSON request per connection, then closes
       writes the stored airspaces file to P, only its metadata header for mode 0, the whole file
       for mode 1; {"error": 1, ...} when none is stored
   {"cmd": "airspacesWrite", "path": P}       -> stores a copy of the file P as the airspaces file
+  {"cmd": "firmwareWrite", "path": P}        -> stores a copy of the file P as the firmware
 
 What it stores lives in the --store folder; every other reply is {"error": 1, "message": ...}.
 Standard library only.
@@ -31,6 +32,7 @@ class Device:
         self.hw, self.fw, self.store = hw, fw, store
         os.makedirs(store, exist_ok=True)
         self.airspaces = os.path.join(store, "airspaces.as")
+        self.firmware = os.path.join(store, "firmware.bin")
 
     def handle(self, request):
         cmd = request.get("cmd")
@@ -46,6 +48,9 @@ class Device:
             return {"error": 0}
         if cmd == "airspacesWrite":
             shutil.copyfile(request["path"], self.airspaces)
+            return {"error": 0}
+        if cmd == "firmwareWrite":
+            shutil.copyfile(request["path"], self.firmware)
             return {"error": 0}
         return {"error": 1, "message": "unknown request"}
 

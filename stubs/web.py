@@ -1,13 +1,18 @@
 #!/usr/bin/env python3
-"""Stand-in for the online service the airspaces library calls and that cannot be reached here:
-the elevation service that AltitudesCorrector asks for terrain heights (point the library at it
-with ELEVATION_API_URL=http://127.0.0.1:PORT/elevation/).
+"""Stand-in for the online services the program and its library call, which cannot be reached here.
 
-It answers GET .../json?locations=LAT,LNG|LAT,LNG|... with, for each location, the elevation of
-the nearest sample in terrain.csv beside this file, status "OK", in the shape of the service's
-JSON reply. Standard library only.
+- The elevation service that AltitudesCorrector asks for terrain heights (point the library at it
+  with ELEVATION_API_URL=http://127.0.0.1:PORT/elevation/): GET .../json?locations=LAT,LNG|...
+  is answered, for each location, with the elevation of the nearest sample in terrain.csv beside
+  this file, status "OK", in the shape of the service's JSON reply.
+- The update server (VersionMonitor's versions.xml and the files it names), reached through
+  http_proxy=http://127.0.0.1:PORT, so the URLs in the code stay: any other GET is answered with
+  the file of that path in the updates folder (--updates, default updates/ beside this file).
 
-Usage: python3 stubs/web.py [--port PORT]   (port 0 picks a free one; the chosen port is printed)
+Standard library only.
+
+Usage: python3 stubs/web.py [--port PORT] [--updates DIR]   (port 0 picks a free one; the chosen
+port is printed)
 """
 import argparse
 import json
@@ -53,8 +58,12 @@ def elevation_reply(query):
 class Handler(BaseHTTPRequestHandler):
     def do_GET(self):
         url = urlsplit(self.path)
+        path = os.path.normpath(os.path.join(self.server.updates, url.path.lstrip("/")))
         if url.path.endswith("/json"):
             self.send(200, "application/json", json.dumps(elevation_reply(url.query)).encode())
+        elif path.startswith(self.server.updates + os.sep) and os.path.isfile(path):
+            with open(path, "rb") as f:
+                self.send(200, "application/octet-stream", f.read())
         else:
             self.send(404, "text/plain", b"not found")
 
@@ -72,8 +81,10 @@ class Handler(BaseHTTPRequestHandler):
 def main():
     parser = argparse.ArgumentParser(description=__doc__.splitlines()[0])
     parser.add_argument("--port", type=int, default=8765)
+    parser.add_argument("--updates", default=os.path.join(HERE, "updates"))
     args = parser.parse_args()
     server = ThreadingHTTPServer(("127.0.0.1", args.port), Handler)
+    server.updates = os.path.abspath(args.updates)
     print("web.py listening on 127.0.0.1:%d" % server.server_address[1], flush=True)
     server.serve_forever()
 

@@ -118,7 +118,7 @@ namespace Ascent.Tests
             File.WriteAllText(file, "not an airspace\n");
             WithWindow(form =>
             {
-                Func<string> error = null;
+                Func<(string Text, string Icon)> error = null;
                 bool stayedOpen = false;
                 Ui.WhenShown("AirspacesSelectionForm", dialog =>
                 {
@@ -130,7 +130,7 @@ namespace Ascent.Tests
                 });
                 Ui.Click(form, "btnUploadAirspaces");
 
-                Assert.StartsWith("The file could not be converted", error());
+                Assert.StartsWith("The file could not be converted", error().Text);
                 Assert.True(stayedOpen);
                 Assert.True(Shown(form, "lnkUploadAirspaces"));
             });
@@ -144,12 +144,12 @@ namespace Ascent.Tests
             {
                 var text = Ui.CloseNextMessageBox();
                 Ui.Click(form, "lnkMoreInfo");
-                Ui.WaitFor(() => text() != null, "the details");
+                Ui.WaitFor(() => text().Text != null, "the details");
 
-                Assert.Contains("Original file name: alps.txt", text());
-                Assert.Contains("Uploaded: " + DateTime.UtcNow.ToString("D"), text());
-                Assert.Contains("Number of segments: 3", text());
-                Assert.EndsWith("Comments:" + Environment.NewLine + "* comments", text());
+                Assert.Contains("Original file name: alps.txt", text().Text);
+                Assert.Contains("Uploaded: " + DateTime.UtcNow.ToString("D"), text().Text);
+                Assert.Contains("Number of segments: 3", text().Text);
+                Assert.EndsWith("Comments:" + Environment.NewLine + "* comments", text().Text);
             });
         }
 
@@ -185,7 +185,7 @@ namespace Ascent.Tests
                     device.Dispose();
                     var error = Ui.CloseNextMessageBox();
                     Preview(form);
-                    Assert.StartsWith("An error occurred during downloading airspaces data", error());
+                    Assert.StartsWith("An error occurred during downloading airspaces data", error().Text);
                     Assert.False(Shown(form, "gmapControl"));
                     form.Close();
                 }

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
@@ -44,7 +45,7 @@ namespace Ascent.Tests
             int.TryParse(line.Substring(line.LastIndexOf(':') + 1), out Port);
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             if (!process.HasExited)
                 process.Kill();
@@ -177,17 +178,49 @@ namespace Ascent.Tests
         }
 
         /// <summary>
-        /// Closes the next message box that shows and returns a function that gives its text.
+        /// Closes the next message box that shows, after calling atShow, and returns a function
+        /// that gives its text and the kind of its icon.
         /// </summary>
-        public static Func<string> CloseNextMessageBox()
+        public static Func<(string Text, string Icon)> CloseNextMessageBox(Action atShow = null)
         {
-            string text = null;
+            (string, string) seen = (null, null);
             WhenShown("MessageBoxForm", box =>
             {
-                text = (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
+                atShow?.Invoke();
+                Func<string, string> field = name => box.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box).ToString();
+                seen = (field("msgbox_text"), field("alert_type"));
                 box.DialogResult = DialogResult.OK;
             });
-            return () => text;
+            return () => seen;
+        }
+    }
+
+    /// <summary>
+    /// The web stand-in serving the given versions.xml and a firmware file as the update server,
+    /// reached through it as the proxy, as the program is with http_proxy.
+    /// </summary>
+    public class UpdateStandIn : StandIn
+    {
+        public static readonly byte[] Firmware = Enumerable.Range(0, 5000).Select(i => (byte)(i * 7)).ToArray();
+        readonly IWebProxy proxy = WebRequest.DefaultWebProxy;
+
+        public UpdateStandIn(string versionsXml) : base("web.py", "--port 0 --updates " + Folder(versionsXml))
+        {
+            WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", Port);
+        }
+
+        static string Folder(string versionsXml)
+        {
+            string folder = Directory.CreateDirectory(System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+            File.WriteAllText(System.IO.Path.Combine(folder, "versions.xml"), versionsXml);
+            File.WriteAllBytes(System.IO.Path.Combine(folder, "fw.bin"), Firmware);
+            return folder;
+        }
+
+        public override void Dispose()
+        {
+            WebRequest.DefaultWebProxy = proxy;
+            base.Dispose();
         }
     }
 }

@@ -570,6 +570,14 @@ internal partial class Module1
     }
 
     /// <summary>
+    /// Sends the firmware file at path to the device. The reply is read by getResponseData.
+    /// </summary>
+    internal static void sendFirmwareWrite(string path)
+    {
+        SendRequest("{\"cmd\":\"firmwareWrite\",\"path\":\"" + JsonPath(path) + "\"}");
+    }
+
+    /// <summary>
     /// Opens the device pipe and writes one request; on failure the handle stays invalid and
     /// getResponseData finds no reply.
     /// </summary>

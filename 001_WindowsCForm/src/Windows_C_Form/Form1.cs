@@ -1,4 +1,7 @@
 using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
 using System.Windows.Forms;
 
 namespace Windows_C_Form
@@ -11,6 +14,7 @@ namespace Windows_C_Form
     {
         private Label lblDeviceStatus;
         private Button btnManageAirspaces;
+        private Button btnUpgrade;
         private bool deviceConnected;
 
         public Form1()
@@ -22,6 +26,7 @@ namespace Windows_C_Form
         {
             this.lblDeviceStatus = new System.Windows.Forms.Label();
             this.btnManageAirspaces = new System.Windows.Forms.Button();
+            this.btnUpgrade = new System.Windows.Forms.Button();
             this.SuspendLayout();
             //
             // lblDeviceStatus
@@ -42,11 +47,22 @@ namespace Windows_C_Form
             this.btnManageAirspaces.UseVisualStyleBackColor = true;
             this.btnManageAirspaces.Click += new System.EventHandler(this.btnManageAirspaces_Click);
             //
+            // btnUpgrade
+            //
+            this.btnUpgrade.Location = new System.Drawing.Point(188, 64);
+            this.btnUpgrade.Name = "btnUpgrade";
+            this.btnUpgrade.Size = new System.Drawing.Size(160, 33);
+            this.btnUpgrade.TabIndex = 2;
+            this.btnUpgrade.Text = "Upgrade...";
+            this.btnUpgrade.UseVisualStyleBackColor = true;
+            this.btnUpgrade.Click += new System.EventHandler(this.btnUpgrade_Click);
+            //
             // Form1
             //
             this.ClientSize = new System.Drawing.Size(360, 110);
             this.Controls.Add(this.lblDeviceStatus);
             this.Controls.Add(this.btnManageAirspaces);
+            this.Controls.Add(this.btnUpgrade);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
             this.MaximizeBox = false;
             this.Name = "Form1";
@@ -69,6 +85,7 @@ namespace Windows_C_Form
             TimerManager.Instance.PollTimer.Tick += this.PollTimer_Tick;
             TimerManager.Instance.PollTimer.Enabled = true;
             this.PollDevice();
+            VersionMonitor.Instance.GetCurrentVersionAsync(null);
         }
 
         private void Form1_FormClosed(object sender, FormClosedEventArgs e)
@@ -82,6 +99,78 @@ namespace Windows_C_Form
             using (var form = new AirspacesForm())
             {
                 form.ShowDialog(this);
+            }
+        }
+
+        /// <summary>
+        /// Offers what the update server has that is newer than the program and the device have,
+        /// and carries out the choice.
+        /// </summary>
+        private void btnUpgrade_Click(object sender, EventArgs e)
+        {
+            VersionInfo info = VersionMonitor.Instance.CurrentVersionInfo;
+            UpgradeDlgResult result;
+            using (var dlg = new UpgradeDlg())
+            {
+                dlg.Initialize();
+                dlg.UpgradeInfoAvailable = info != null;
+                dlg.DeviceConnected = this.deviceConnected;
+                dlg.AscentControlVersion = FormatVersion(Module1.GUIVER);
+                dlg.FirmwareVersion = FormatVersion(Module1.FWVER);
+                if (info != null)
+                {
+                    dlg.NewAscentControlVersion = FormatVersion(info.ascentControlVersion);
+                    dlg.NewFirmwareVersion = FormatVersion(info.firmwareVersion);
+                    dlg.SoftwareUpdateAvailable = info.ascentControlVersion > Module1.GUIVER;
+                    dlg.FirmwareUpdateAvailable = info.firmwareVersion > Module1.FWVER;
+                }
+                dlg.ShowDialog(this);
+                result = dlg.dlgResult;
+            }
+
+            if (result == UpgradeDlgResult.ApplicationUpgrade)
+            {
+                Process.Start(info.ascentControlUrl);
+            }
+            else if (result == UpgradeDlgResult.FirmwareUpgradeAuto)
+            {
+                this.UpgradeFirmware(info);
+            }
+        }
+
+        /// <summary>
+        /// Shows the firmware's note, if any, then downloads the firmware and sends it to the
+        /// device.
+        /// </summary>
+        private void UpgradeFirmware(VersionInfo info)
+        {
+            if (info.firmwareNote != null)
+            {
+                MessageBoxIcon icon = info.firmwareNoteSeverity == UpdateNoteSeverity.Critical ? MessageBoxIcon.Error
+                    : info.firmwareNoteSeverity == UpdateNoteSeverity.Warning ? MessageBoxIcon.Warning
+                    : MessageBoxIcon.Information;
+                MessageBox.Show(info.firmwareNote, "Firmware Upgrade", MessageBoxButtons.OK, icon);
+            }
+
+            string firmwarePath = Path.GetTempFileName();
+            try
+            {
+                using (var client = new WebClient())
+                {
+                    client.DownloadFile(info.firmwareUrl, firmwarePath);
+                }
+            }
+            catch (WebException ex)
+            {
+                MessageBox.Show("The firmware could not be downloaded:\n" + ex.Message, " Error!", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
+            }
+
+            Module1.sendFirmwareWrite(firmwarePath);
+            Module1.getResponseData();
+            if (Module1.getErrorResponse() != 0)
+            {
+                MessageBox.Show("An error occurred during upgrading the firmware.\nPlease make sure the device is connected and try again", " Error!", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 

@@ -49,6 +49,16 @@ namespace Windows_C_Form
 		UpgradeConfirmMessage = 1,
 		InfoMessage = 0
 	}
+	/// <summary>
+	/// Severity of an update note in versions.xml (note_severity, any case); a note without one
+	/// is Info.
+	/// </summary>
+	public enum UpdateNoteSeverity
+	{
+		Info,
+		Warning,
+		Critical
+	}
 	public enum SortByEnum
 	{
 		SortByIdx = 3,
