@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using Ascent.Airspaces.Precise;
 using Ascent.Airspaces.Simplification;
@@ -12,25 +11,17 @@ namespace Ascent.Airspaces.Optimized
     public class OptimizedAlgorithm
     {
         /// <summary>
-        /// Points are the outline thinned by the given simplification, as unit vectors; normal i is
-        /// the unit cross product of point i and the next, the last pairing with the first, so
-        /// there are as many normals as points. The precise polygon's label is set to its
-        /// centroid, which Internal.Polygon projects when it is written.
+        /// Points are the outline thinned by the given simplification, as unit vectors, with the
+        /// precise polygon's normals of that outline, one per edge, so there are as many normals as
+        /// points. The precise polygon's label is set to its centroid, which Internal.Polygon
+        /// projects when it is written.
         /// </summary>
         public static Polygon Adapt(Precise.Polygon source, ISimplificationAlgorithm simplification)
         {
             source.LabelLocation = PreciseAlgorithm.PolygonMidpoint(source);
 
-            List<Vector3d> points = simplification.SimplifyPolyline(source.Points).Select(p => p.SphericalToCartesian(1)).ToList();
-            List<Vector3> normals = new List<Vector3>();
-            for (int i = 0; i < points.Count; i++)
-            {
-                Vector3d normal = Vector3d.Cross(points[i], points[i == points.Count - 1 ? 0 : i + 1]);
-                normal.Normalize();
-                normals.Add(ToVector3(normal));
-            }
-
-            return new Polygon(ToSegmentInfo(SegmentType.Polygon, source), points.Select(ToVector3), normals);
+            Precise.Polygon outline = Precise.Polygon.FromVector3dPoints(simplification.SimplifyPolyline(source.Points).Select(p => p.SphericalToCartesian(1)));
+            return new Polygon(ToSegmentInfo(SegmentType.Polygon, source), outline.VPoints.Select(ToVector3), outline.VNormals.Select(ToVector3));
         }
 
         /// <summary>
