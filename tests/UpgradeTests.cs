@@ -73,7 +73,8 @@ namespace Ascent.Tests
                     {
                         main.Show();
                         Ui.WaitFor(() => (VersionMonitor.Instance.CurrentVersionInfo == null) == (versionsXml == null)
-                            && (versionsXml == null || versionsXml.Contains(Form1.FormatVersion(VersionMonitor.Instance.CurrentVersionInfo.firmwareVersion))), "the version check");
+                            && (versionsXml == null || versionsXml.Contains(Form1.FormatVersion(VersionMonitor.Instance.CurrentVersionInfo.firmwareVersion))
+                                && versionsXml.Contains(VersionMonitor.Instance.CurrentVersionInfo.ascentControlUrl)), "the version check");
                         test(main);
                         main.Close();
                     }
@@ -102,6 +103,36 @@ namespace Ascent.Tests
 
                 Assert.Equal((software, software.StartsWith("New"), firmware, firmware.StartsWith("Vario"), ok), shown);
             });
+        }
+
+        [Fact]
+        public void PcSoftwareChoiceHandsItsUrlToTheDesktopAndTheProgramGoesOn()
+        {
+            string opened = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".url");
+            string browser = opened + ".sh";
+            File.WriteAllText(browser, "echo \"$@\" > '" + opened + "'\n");
+            string before = Environment.GetEnvironmentVariable("BROWSER");
+            Environment.SetEnvironmentVariable("BROWSER", "sh " + browser);
+            try
+            {
+                WithMainWindow(File.ReadAllText(Repo.Path("stubs/updates/versions.xml")), true, main =>
+                {
+                    Ui.WhenShown("UpgradeDlg", dialog =>
+                    {
+                        Ui.Find<RadioButton>(dialog, "rBtnInstallApp").Checked = true;
+                        Ui.Click(dialog, "btnOK");
+                    });
+                    Ui.Click(main, "btnUpgrade");
+
+                    Ui.WaitFor(() => File.Exists(opened) && File.ReadAllText(opened).EndsWith("\n"), "the browser");
+                    Assert.Equal("http://updates.example/h1ac/pc-software-1.070.txt\n", File.ReadAllText(opened));
+                    Assert.True(main.Visible && !main.IsDisposed);
+                });
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("BROWSER", before);
+            }
         }
 
         [Fact]

@@ -66,6 +66,7 @@ namespace Windows_C_Form
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
             this.MaximizeBox = false;
             this.Name = "Form1";
+            this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "Windows_C_Form";
             this.Load += new System.EventHandler(this.Form1_Load);
             this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.Form1_FormClosed);
@@ -130,7 +131,15 @@ namespace Windows_C_Form
 
             if (result == UpgradeDlgResult.ApplicationUpgrade)
             {
-                Process.Start(info.ascentControlUrl);
+                // Mono hands no URL to the desktop itself: on Unix, xdg-open opens it in the browser.
+                if (Environment.OSVersion.Platform == PlatformID.Unix)
+                {
+                    Process.Start("xdg-open", info.ascentControlUrl);
+                }
+                else
+                {
+                    Process.Start(info.ascentControlUrl);
+                }
             }
             else if (result == UpgradeDlgResult.FirmwareUpgradeAuto)
             {
