@@ -5,9 +5,12 @@
   with ELEVATION_API_URL=http://127.0.0.1:PORT/elevation/): GET .../json?locations=LAT,LNG|...
   is answered, for each location, with the elevation of the nearest sample in terrain.csv beside
   this file, status "OK", in the shape of the service's JSON reply.
-- The update server (VersionMonitor's versions.xml and the files it names), reached through
-  http_proxy=http://127.0.0.1:PORT, so the URLs in the code stay: any other GET is answered with
-  the file of that path in the updates folder (--updates, default updates/ beside this file).
+- The update server (VersionMonitor's versions.xml and the files it names), reached over HTTPS
+  through http_proxy=http://127.0.0.1:PORT, so the URLs in the code stay: a CONNECT to it ends
+  here in TLS with the certificate for updates.example in updates.example.pem beside this file
+  (its key too, so it proves nothing but the stand-in), and any other GET through that tunnel is
+  answered with the file of that path in the updates folder (--updates, default updates/ beside
+  this file). Update files are not served over plain HTTP.
 
 Standard library only.
 
@@ -17,6 +20,7 @@ port is printed)
 import argparse
 import json
 import os
+import ssl
 import sys
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 from urllib.parse import parse_qs, urlsplit
@@ -36,6 +40,8 @@ def load_terrain(path):
 
 
 TERRAIN = load_terrain(os.path.join(HERE, "terrain.csv"))
+TLS = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)
+TLS.load_cert_chain(os.path.join(HERE, "updates.example.pem"))
 
 
 def elevation_at(lat, lng):
@@ -61,11 +67,19 @@ class Handler(BaseHTTPRequestHandler):
         path = os.path.normpath(os.path.join(self.server.updates, url.path.lstrip("/")))
         if url.path.endswith("/json"):
             self.send(200, "application/json", json.dumps(elevation_reply(url.query)).encode())
-        elif path.startswith(self.server.updates + os.sep) and os.path.isfile(path):
+        elif isinstance(self.connection, ssl.SSLSocket) and path.startswith(self.server.updates + os.sep) and os.path.isfile(path):
             with open(path, "rb") as f:
                 self.send(200, "application/octet-stream", f.read())
         else:
             self.send(404, "text/plain", b"not found")
+
+    def do_CONNECT(self):
+        self.send_response(200, "Connection established")
+        self.end_headers()
+        self.connection = TLS.wrap_socket(self.connection, server_side=True)
+        self.rfile = self.connection.makefile("rb")
+        self.wfile = self.connection.makefile("wb")
+        self.close_connection = False
 
     def send(self, status, content_type, body):
         self.send_response(status)

@@ -3,10 +3,12 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Security;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -196,23 +198,29 @@ namespace Ascent.Tests
     }
 
     /// <summary>
-    /// The web stand-in serving the given versions.xml and a firmware file as the update server,
-    /// reached through it as the proxy, as the program is with http_proxy.
+    /// The web stand-in serving the given versions.xml (null: none) and a firmware file as the
+    /// update server, reached through it as the proxy, as the program is with http_proxy; its
+    /// certificate is trusted meanwhile, as a user trusts it with cert-sync.
     /// </summary>
     public class UpdateStandIn : StandIn
     {
         public static readonly byte[] Firmware = Enumerable.Range(0, 5000).Select(i => (byte)(i * 7)).ToArray();
+        static readonly byte[] Certificate = Convert.FromBase64String(Regex.Match(File.ReadAllText(Repo.Path("stubs/updates.example.pem")), "CERTIFICATE-----(.*?)-----END", RegexOptions.Singleline).Groups[1].Value);
         readonly IWebProxy proxy = WebRequest.DefaultWebProxy;
+        readonly RemoteCertificateValidationCallback validation = ServicePointManager.ServerCertificateValidationCallback;
 
         public UpdateStandIn(string versionsXml) : base("web.py", "--port 0 --updates " + Folder(versionsXml))
         {
             WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", Port);
+            ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) =>
+                errors == SslPolicyErrors.None || certificate.GetRawCertData().SequenceEqual(Certificate);
         }
 
         static string Folder(string versionsXml)
         {
             string folder = Directory.CreateDirectory(System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
-            File.WriteAllText(System.IO.Path.Combine(folder, "versions.xml"), versionsXml);
+            if (versionsXml != null)
+                File.WriteAllText(System.IO.Path.Combine(folder, "versions.xml"), versionsXml);
             File.WriteAllBytes(System.IO.Path.Combine(folder, "fw.bin"), Firmware);
             return folder;
         }
@@ -220,6 +228,7 @@ namespace Ascent.Tests
         public override void Dispose()
         {
             WebRequest.DefaultWebProxy = proxy;
+            ServicePointManager.ServerCertificateValidationCallback = validation;
             base.Dispose();
         }
     }

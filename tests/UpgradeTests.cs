@@ -12,8 +12,8 @@ namespace Ascent.Tests
         static string Versions(string software, string firmware, string note = "note='Keep the device connected.' note_severity='WARNING'")
         {
             return "<?xml version='1.0'?><versions>" +
-                "<product id='h1ac' version='" + software + "' url='http://updates.example/setup.exe'/>" +
-                "<product id='h1fw' version='" + firmware + "' url='http://updates.example/fw.bin' " + note + "/></versions>";
+                "<product id='h1ac' version='" + software + "' url='https://updates.example/setup.exe'/>" +
+                "<product id='h1fw' version='" + firmware + "' url='https://updates.example/fw.bin' " + note + "/></versions>";
         }
 
         static VersionInfo CheckVersions(string versionsXml)
@@ -39,22 +39,23 @@ namespace Ascent.Tests
             var info = CheckVersions(Versions("1.070", "2.005"));
 
             Assert.Equal(1070, info.ascentControlVersion);
-            Assert.Equal("http://updates.example/setup.exe", info.ascentControlUrl);
+            Assert.Equal("https://updates.example/setup.exe", info.ascentControlUrl);
             Assert.Equal(2005, info.firmwareVersion);
-            Assert.Equal("http://updates.example/fw.bin", info.firmwareUrl);
+            Assert.Equal("https://updates.example/fw.bin", info.firmwareUrl);
             Assert.Equal("Keep the device connected.", info.firmwareNote);
             Assert.Equal(UpdateNoteSeverity.Warning, info.firmwareNoteSeverity);
         }
 
         [Fact]
-        public void VersionCheckKeepsNoBadVersionAndNothingOfAFileThatIsNotXml()
+        public void VersionCheckKeepsNoBadVersionAndNothingOfAFileThatIsNotXmlOrMissing()
         {
             var info = CheckVersions(Versions("1.07", "v2", "note='n'"));
             Assert.Equal((0, 0), (info.ascentControlVersion, info.firmwareVersion));
-            Assert.Equal("http://updates.example/fw.bin", info.firmwareUrl);
+            Assert.Equal("https://updates.example/fw.bin", info.firmwareUrl);
             Assert.Equal(UpdateNoteSeverity.Info, info.firmwareNoteSeverity);
 
             Assert.Null(CheckVersions("versions: 1.070"));
+            Assert.Null(CheckVersions(null));
         }
 
         /// <summary>
@@ -125,7 +126,7 @@ namespace Ascent.Tests
                     Ui.Click(main, "btnUpgrade");
 
                     Ui.WaitFor(() => File.Exists(opened) && File.ReadAllText(opened).EndsWith("\n"), "the browser");
-                    Assert.Equal("http://updates.example/h1ac/pc-software-1.070.txt\n", File.ReadAllText(opened));
+                    Assert.Equal("https://updates.example/h1ac/pc-software-1.070.txt\n", File.ReadAllText(opened));
                     Assert.True(main.Visible && !main.IsDisposed);
                 });
             }

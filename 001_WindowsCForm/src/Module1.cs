@@ -257,7 +257,7 @@ internal partial class Module1 {
                 digit = *num;
             } while (digit >= 48 && digit <= 57);
         }
-        if (*num == 46)
+        if (*num == 46 && num[1] >= 48 && num[1] <= 57)
         {
             num = (sbyte*)((nint)num + 1);
             digit = *num;

@@ -367,6 +367,8 @@ namespace Windows_C_Form
         {
             this.selectionForm = new AirspacesSelectionForm();
             this.selectionForm.ShowDialog();
+            this.selectionForm.Dispose();
+            this.selectionForm = null;
 
             // refresh form
             this.LoadAirspacesInfo();
@@ -550,10 +552,15 @@ namespace Windows_C_Form
             // get response
             Module1.getResponseData();
             if (Module1.getErrorResponse() != 0)
+            {
+                System.IO.File.Delete(tempPath);
                 return null;
+            }
 
-            // analyze binary file format
-            return InternalFormatReader.ReadInternalFormatMetadata(tempPath);
+            // analyze binary file format, then drop the file
+            var metadata = InternalFormatReader.ReadInternalFormatMetadata(tempPath);
+            System.IO.File.Delete(tempPath);
+            return metadata;
         }
 
         /// <summary>
@@ -569,7 +576,10 @@ namespace Windows_C_Form
             // get response
             Module1.getResponseData();
             if (Module1.getErrorResponse() != 0)
+            {
+                System.IO.File.Delete(tempPath);
                 return null;
+            }
 
             // analyze binary file format
             var metadata = InternalFormatReader.ReadInternalFormatMetadata(tempPath);

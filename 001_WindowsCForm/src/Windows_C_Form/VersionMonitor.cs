@@ -59,23 +59,23 @@ namespace Windows_C_Form
 
         public void GetCurrentVersionAsync( Action<VersionInfo> callback )
         {
-            string tempVersionFileName = System.IO.Path.GetTempFileName();
             if (null == this.client || false == this.client.IsBusy)
             {
+                string tempVersionFileName = System.IO.Path.GetTempFileName();
                 this.client = new WebClient();
                 this.client.DownloadFileCompleted += this.VersionFileDownloadComplete;
-                this.client.DownloadFileAsync(new Uri("http://updates.example/versions.xml"), tempVersionFileName, new FileDownloadCompleteParam(tempVersionFileName, callback));
+                this.client.DownloadFileAsync(new Uri("https://updates.example/versions.xml"), tempVersionFileName, new FileDownloadCompleteParam(tempVersionFileName, callback));
             }
         }
 
         public void GetCurrentVersion()
         {
-            string tempVersionFileName = System.IO.Path.GetTempFileName();
             if (null == this.client || false == this.client.IsBusy)
             {
+                string tempVersionFileName = System.IO.Path.GetTempFileName();
                 this.client = new WebClient();
                 this.client.DownloadFileCompleted += this.VersionFileDownloadComplete;
-                this.client.DownloadFile(new Uri("http://updates.example/versions.xml"), tempVersionFileName);
+                this.client.DownloadFile(new Uri("https://updates.example/versions.xml"), tempVersionFileName);
                 this.VersionFileDownloadComplete(this, new AsyncCompletedEventArgs(null, false, new FileDownloadCompleteParam(tempVersionFileName, null)));
             }
         }
@@ -87,12 +87,13 @@ namespace Windows_C_Form
 
         private void VersionFileDownloadComplete(object sender, AsyncCompletedEventArgs e)
         {
+            VersionInfo info = null;
+
+            FileDownloadCompleteParam p = (FileDownloadCompleteParam)e.UserState;
+
+            // A failed or cancelled download ends the check too, with no result.
             if (null == e.Error && false == e.Cancelled)
             {
-                VersionInfo info = null;
-
-                FileDownloadCompleteParam p = (FileDownloadCompleteParam)e.UserState;
-
                 #region Parsing
                 try
                 {
@@ -139,22 +140,22 @@ namespace Windows_C_Form
                     }
 
                     this.client = null;
-                    File.Delete(p.tempVersionFileName);
                 }
                 catch(Exception)
                 {
                     info = null;
                 }
                 #endregion
+            }
+            File.Delete(p.tempVersionFileName);
 
-                // Plant result
-                this.currentVersionInfo = info;
+            // Plant result
+            this.currentVersionInfo = info;
 
-                // Do callback
-                if (null != p.callback)
-                {
-                    p.callback(info);
-                }
+            // Do callback
+            if (null != p.callback)
+            {
+                p.callback(info);
             }
         }
     }
