@@ -102,10 +102,16 @@ namespace Ascent.Tests
             Assert.Null(InternalFormatReader.ReadInternalFormatMetadata(output));
             Assert.Null(InternalFormatReader.ReadInternalFormatMetadata(output + ".missing"));
 
-            InternalFormatWriter.WriteOpenAirToInternalFormat(Alps, "original.txt", output, "", out _);
+            // 700 characters of three UTF-8 bytes each: the 2000-byte field holds the first 666.
+            InternalFormatWriter.WriteOpenAirToInternalFormat(Alps, "original.txt", output, new string('\u4e2d', 700), out _);
             var metadata = InternalFormatReader.ReadInternalFormatMetadata(output);
             Assert.Equal("original.txt", metadata.OriginalName);
             Assert.Equal(3, metadata.NumSegments);
+            Assert.Equal(new string('\u4e2d', 666), metadata.Description);
+
+            // Open elsewhere for reading alone, the file is still read.
+            using (new FileStream(output, FileMode.Open, FileAccess.Read, FileShare.Read))
+                Assert.Equal(3, InternalFormatReader.ReadInternalFormat(output, out _).Count());
         }
 
         [Fact]

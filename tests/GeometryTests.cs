@@ -66,6 +66,32 @@ namespace Ascent.Tests
         }
 
         [Fact]
+        public void AddSegmentBuildsTheOutlineAndLimitsThatFromOpenAirBuilds()
+        {
+            // Plain points, arcs of both kinds and a circle, which an arc polygon leaves out.
+            string path = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllLines(path, new[] { "AC R", "AN Mixed", "AH UNLIM", "AL GND", "V X=46:00:00 N 007:00:00 E",
+                "DP 45:57:00 N 007:02:00 E", "DB 45:57:00 N 006:58:00 E, 46:00:00 N 006:56:00 E", "DP 46:01:00 N 006:55:00 E",
+                "DA 2.7,315,90", "DC 1" });
+            var oa = new Ascent.Airspaces.OpenAir.OpenAir();
+            oa.LoadFromFile(path);
+            var algorithm = new PreciseAlgorithm();
+            algorithm.AddSegment(oa.Segments[0]);
+
+            var added = Assert.IsType<ArcPolygon>(algorithm.Segments.Single());
+            var built = (ArcPolygon)PreciseAlgorithm.FromOpenAir(oa.Segments[0]);
+            Assert.Equal(double.PositiveInfinity, added.MaxAltitude);
+            Assert.Equal(PreciseAlgorithm.ApproximateArcPolygon(built, 50).Points, PreciseAlgorithm.ApproximateArcPolygon(added, 50).Points);
+        }
+
+        [Fact]
+        public void AverageBearingOfNearAndOfOppositeBearings()
+        {
+            Assert.Equal(0, PreciseAlgorithm.AverageBearing(10, 350), 9);
+            Assert.Equal(180, PreciseAlgorithm.AverageBearing(90, 270));
+        }
+
+        [Fact]
         public void DouglasPeuckerKeepsOnlyPointsBeyondItsTolerance()
         {
             var start = new LatLong(46, 7);

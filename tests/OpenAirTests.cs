@@ -62,6 +62,15 @@ namespace Ascent.Tests
         }
 
         [Fact]
+        public void AltitudeKeepsItsUnitAndItsReference()
+        {
+            var segment = Load("AC R", "AH 1000 FT AGL", "AL 500 M MSL", "DP 46:00:00 N 007:00:00 E").Segments[0];
+
+            Assert.Equal(AltitudeAttributes.Feet | AltitudeAttributes.AboveGroudLevel, segment.CeilingType);
+            Assert.Equal(AltitudeAttributes.Meters | AltitudeAttributes.AboveSeaLevel, segment.FloorType);
+        }
+
+        [Fact]
         public void LoadHeaderCommentsStopsAtTheFirstOtherLine()
         {
             Assert.Equal("* Three test airspaces in the Alps" + Environment.NewLine + "* Made for the conversion tests" + Environment.NewLine,
@@ -74,6 +83,7 @@ namespace Ascent.Tests
         [InlineData("Center is not defined", "AC R", "DA 5,0,90")]
         [InlineData("Empty segment detected", "AC R", "AC Q", "DP 46:00:00 N 007:00:00 E")]
         [InlineData("Unexpected object detected", "AC R", "XX 1")]
+        [InlineData("Invalid AH or AL. Both 'AboveSeaLevel' and 'AboveGroudLevel' attributes specified.", "AC R", "AL 100 MSL AGL")]
         public void LoadFromFileRejectsBadInput(string message, params string[] lines)
         {
             var ex = Assert.Throws<Exception>(() => Load(lines));

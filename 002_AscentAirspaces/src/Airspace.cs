@@ -35,7 +35,7 @@ namespace Ascent.Airspaces
         public string Service_ConvertToInternal(string openAirFile, string comments)
         {
             string originalName = Path.GetFileName(openAirFile);
-            SHA256CryptoServiceProvider sha = new SHA256CryptoServiceProvider();
+            using SHA256CryptoServiceProvider sha = new SHA256CryptoServiceProvider();
 
             byte[] hash;
             // FileShare.ReadWrite lets the hash be taken while another process still has the
@@ -142,15 +142,16 @@ namespace Ascent.Airspaces
             // get no record in the file.
             numSegments = oalg.Polygons.Length;
 
-            // Polygons and circles are added in segment order, so graphicsPolygons[i] lines up
-            // with oalg.Polygons[i] only while no circle comes before a polygon.
+            // Polygons go first, in segment order, and circles after them, so graphicsPolygons[i]
+            // lines up with oalg.Polygons[i].
             graphicsPolygons.Clear();
+            int numPolygons = 0;
             foreach (Segment seg in alg.Segments)
             {
                 if (seg.Type == SegmentType.Polygon)
                 {
                     Polygon p = (seg as Polygon);
-                    graphicsPolygons.Add(p.Points.Select(point => WebMercatorProject(point)).ToArray());
+                    graphicsPolygons.Insert(numPolygons++, p.Points.Select(point => WebMercatorProject(point)).ToArray());
                 }
                 else if (seg.Type == SegmentType.Circle)
                 {
@@ -209,12 +210,12 @@ namespace Ascent.Airspaces
                             Optimized.Polygon poly = oalg.Polygons[i];
 
 
-                            // Record size in bytes after the length field: 42 header bytes (type
-                            // 4, four bounds 16, floor and ceiling 4, centroid 8, two counts 2,
-                            // plus 8 more), then 12 per point, 12 per normal and 8 per projected
-                            // point. Example: 10 points, 10 normals and 10 projected points give
-                            // 42 + 120 + 120 + 80 = 362.
-                            int n = 42 + (poly.Points.Length * 12) + (poly.Normals.Length * 12) + (graphicsPolygons[i].Length * 8);
+                            // Record size in bytes after the length field: 34 header bytes (type
+                            // 4, four bounds 16, floor and ceiling 4, centroid 8, two counts 2),
+                            // then 12 per point, 12 per normal and 8 per projected point.
+                            // Example: 10 points, 10 normals and 10 projected points give
+                            // 34 + 120 + 120 + 80 = 354.
+                            int n = 34 + (poly.Points.Length * 12) + (poly.Normals.Length * 12) + (graphicsPolygons[i].Length * 8);
                             totalSegmentsSize += n;
                             writer.Write(n);
                             writer.Write((int)poly.Segment.Type);
@@ -229,7 +230,9 @@ namespace Ascent.Airspaces
                             writer.Write((int)tmpCx);
                             writer.Write((int)tmpCy);
                             // The counts are written as single bytes, so a ring with more than 255
-                            // points wraps and the count no longer matches the data that follows.
+                            // points cannot be written.
+                            if (graphicsPolygons[i].Length > byte.MaxValue || poly.Points.Length > byte.MaxValue)
+                                throw new InvalidDataException(string.Format("Segment {0} has more than {1} points", poly.Segment._Name, byte.MaxValue));
                             writer.Write((byte)graphicsPolygons[i].Length);
                             writer.Write((byte)poly.Points.Length);
 

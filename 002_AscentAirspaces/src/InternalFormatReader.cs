@@ -18,7 +18,7 @@ namespace Ascent.Airspaces
             List<Internal.Segment> segments = new List<Internal.Segment>();
             metadata = new Metadata();
 
-            using (FileStream fs = new FileStream(binaryFilePath, FileMode.Open))
+            using (FileStream fs = new FileStream(binaryFilePath, FileMode.Open, FileAccess.Read))
             {
                 using (BinaryReader reader = new BinaryReader(fs))
                 {
@@ -55,7 +55,7 @@ namespace Ascent.Airspaces
         public IEnumerable<Internal.Polygon> ReadOptimizedPolygons(string binaryFilePath)
         {
             List<Internal.Polygon> segments = new List<Internal.Polygon>();
-            using (FileStream fs = new FileStream(binaryFilePath, FileMode.Open))
+            using (FileStream fs = new FileStream(binaryFilePath, FileMode.Open, FileAccess.Read))
             {
                 using (BinaryReader reader = new BinaryReader(fs))
                 {
@@ -92,6 +92,7 @@ namespace Ascent.Airspaces
                         point.Deserialize(reader);
                         p.graphicsPoints.Add(point);
                     }
+                    segments.Add(p);
                 }
             }
 

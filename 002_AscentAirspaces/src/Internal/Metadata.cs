@@ -63,9 +63,9 @@ namespace Ascent.Airspaces.Internal
             writer.Write(Hash, 0, 32);
 
             Array.Clear(tmp, 0, tmp.Length);
-            // At most 1000 characters are encoded; at up to two UTF-8 bytes each for common text
-            // the result stays inside the 2000-byte field.
-            Encoding.UTF8.GetBytes(Description, 0, Description.Length > 1000 ? 1000 : Description.Length, tmp, 0);
+            // At most 1000 characters are encoded, and of those only the whole characters that fit
+            // the 2000-byte field, since one may take up to four UTF-8 bytes.
+            Encoding.UTF8.GetEncoder().Convert(Description.ToCharArray(), 0, Description.Length > 1000 ? 1000 : Description.Length, tmp, 0, tmp.Length, true, out _, out _, out _);
             writer.Write(tmp, 0, 2000);
         }
 

@@ -362,7 +362,7 @@ namespace Ascent.Airspaces.OpenAir
             }
 
             // Compute file hash
-            var hasher = new SHA256CryptoServiceProvider();
+            using var hasher = new SHA256CryptoServiceProvider();
             // The hash is taken over the raw bytes of the whole file, comments included, so any
             // edit changes it even if no zone changes; FileShare.ReadWrite lets this open succeed
             // while another process holds the file.
@@ -467,19 +467,17 @@ namespace Ascent.Airspaces.OpenAir
             }
             else if (match.Success)
             {
-                // Each assignment below replaces the type instead of combining flags, so only the
-                // last matching attribute survives; "1500 FT MSL" yields Feet, not AboveSeaLevel.
+                // Each attribute adds its flag, so "1500 FT MSL" yields Feet and AboveSeaLevel.
                 var attribs = match.Groups[2].Value.ToUpperInvariant().Split(new char[] { ',', ' ' });
                 if (attribs.Contains("MSL"))
-                    altitudeType = AltitudeAttributes.AboveSeaLevel;
+                    altitudeType |= AltitudeAttributes.AboveSeaLevel;
                 if (attribs.Contains("AGL") || attribs.Contains("GND"))
-                    altitudeType = AltitudeAttributes.AboveGroudLevel;
+                    altitudeType |= AltitudeAttributes.AboveGroudLevel;
                 if (attribs.Contains("F") || attribs.Contains("FT"))
-                    altitudeType = AltitudeAttributes.Feet;
+                    altitudeType |= AltitudeAttributes.Feet;
                 if (attribs.Contains("M"))
-                    altitudeType = AltitudeAttributes.Meters;
-                // Because of the replacing assignments above, these checks for two conflicting
-                // flags cannot fire with the shown code.
+                    altitudeType |= AltitudeAttributes.Meters;
+                // Two conflicting flags are refused.
                 if (altitudeType.HasFlag(AltitudeAttributes.Feet) && altitudeType.HasFlag(AltitudeAttributes.Meters))
                     throw new Exception("Invalid AH or AL. Both 'Feet' and 'Meters' attributes specified.");
                 if (altitudeType.HasFlag(AltitudeAttributes.AboveSeaLevel) && altitudeType.HasFlag(AltitudeAttributes.AboveGroudLevel))

@@ -25,7 +25,7 @@ namespace Ascent.Airspaces.Precise
 		
 		public override string ToString()
 		{
-			return string.Format("{0}.{1}", this.Latitude, this.Longitude);
+			return string.Format("{0}, {1}", this.Latitude, this.Longitude);
 		}
 		
 		public bool Equals(ref LatLong other)

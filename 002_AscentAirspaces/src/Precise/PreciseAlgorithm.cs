@@ -238,7 +238,7 @@ namespace Ascent.Airspaces.Precise
                 OpenAirObject currObj = segment.Objects[i];
                 OpenAirObject prev = segment.Objects.PreviousOrLast(i);
                 OpenAirObject next = segment.Objects.NextOrFirst(i); 
-                if (currObj is PolygonPoint)
+                if (currObj is PolygonPoint && current is Polygon)
                 {
                     if (!(prev is PolygonPoint) ||
                         (prev as PolygonPoint).Point.Latitude != (currObj as PolygonPoint).Point.Latitude ||
@@ -247,7 +247,7 @@ namespace Ascent.Airspaces.Precise
                         (current as Polygon).Points.Add((currObj as PolygonPoint).Point.ToLatLong());
                     }
                 }
-                else if (currObj is OpenAir.OpenAir.Circle)
+                else if (currObj is OpenAir.OpenAir.Circle && current is Circle)
                 {
                     (current as Circle).Center = (currObj as OpenAir.OpenAir.Circle).Center.ToLatLong();
                     (current as Circle)._RadiusNM = (currObj as OpenAir.OpenAir.Circle).Radius;
@@ -268,6 +268,10 @@ namespace Ascent.Airspaces.Precise
                         IsClockwise = oa.IsClockwise,
                         Polygon = current as ArcPolygon
                     };
+                    // As in ArcPolygonFromOpenAir, PointIndex marks where Start sits in Points.
+                    (current as ArcPolygon).Points.Add(ae.Start);
+                    ae.PointIndex = (current as ArcPolygon).Points.Count - 1;
+                    (current as ArcPolygon).Points.Add(ae.End);
                     ae.CalculateBoundingBox();
                     (current as ArcPolygon).Arcs.Add(ae);
                 }
@@ -289,7 +293,7 @@ namespace Ascent.Airspaces.Precise
                     (current as ArcPolygon).Arcs.Add(ae);
                     // On this path ArcB adds its Start point only if the previous object is an
                     // arc, or a plain point at a different position. End is added only when the
-                    // next plain point differs from it. ArcA adds no points on this path.
+                    // next plain point differs from it. PointIndex is the last point before End.
                     if (prev is ArcB)
                     {
                         (current as ArcPolygon).Points.Add(oa.Start.ToLatLong());
@@ -302,6 +306,7 @@ namespace Ascent.Airspaces.Precise
                             (current as ArcPolygon).Points.Add(oa.Start.ToLatLong());
                         }
                     }
+                    ae.PointIndex = (current as ArcPolygon).Points.Count - 1;
                     if (next is PolygonPoint)
                     {
                         if ((next as PolygonPoint).Point.Latitude != oa.End.Latitude ||
@@ -329,7 +334,11 @@ namespace Ascent.Airspaces.Precise
                 current.MinAltitude = segment.Floor;
             }
             current.MaxAltitude = 0;
-            if (segment.CeilingType.HasFlag(AltitudeAttributes.FlightLevel))
+            if (segment.CeilingType.HasFlag(AltitudeAttributes.Unlimited))
+            {
+                current.MaxAltitude = double.PositiveInfinity;
+            }
+            else if (segment.CeilingType.HasFlag(AltitudeAttributes.FlightLevel))
             {
                 current.MaxAltitude = (segment.Ceiling * 100f) / 3.28;
             }
@@ -413,10 +422,10 @@ namespace Ascent.Airspaces.Precise
         }
         public static Double AverageBearing(Double one, Double two)
         {
-            // When the bearings sum to a multiple of 360, such as 90 and 270, the unit vectors
-            // cancel and Atan2 has no direction. The plain mean is used instead, giving 180.
-            // Otherwise the result lies in (-180, 180].
-            if ((one + two) % 360 == 0)
+            // When the bearings are opposite, such as 90 and 270, the unit vectors cancel and
+            // Atan2 has no direction. The plain mean is used instead, giving 180. Otherwise the
+            // result lies in (-180, 180].
+            if (Math.Abs(one - two) % 360 == 180)
             {
                 return (one + two) / 2;
             }

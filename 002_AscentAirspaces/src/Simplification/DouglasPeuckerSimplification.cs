@@ -62,7 +62,7 @@ namespace Ascent.Airspaces.Simplification
 			LatLong endPoint = line.Last();
 			if (line[0].Equals(endPoint))
 			{
-				line.Remove(endPoint);
+				line.RemoveAt(line.Count - 1);
 			}
 		}
 
