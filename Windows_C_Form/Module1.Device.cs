@@ -349,17 +349,17 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// print_value: the item as JSON text in memory from MallocHook; formatted puts each object
-    /// member on its own line, indented with tabs by depth.
+    /// The item as JSON text in memory from MallocHook; formatted puts each object member on its
+    /// own line, indented with tabs by depth.
     /// </summary>
-    internal static unsafe sbyte* alm(cJSON* item, int depth, int fmt)
+    internal static unsafe sbyte* PrintValue(cJSON* item, int depth, int fmt)
     {
         var text = new MemoryStream();
-        PrintValue(text, item, depth, fmt != 0);
+        WriteValue(text, item, depth, fmt != 0);
         return ToNative(text);
     }
 
-    private static unsafe void PrintValue(MemoryStream text, cJSON* item, int depth, bool fmt)
+    private static unsafe void WriteValue(MemoryStream text, cJSON* item, int depth, bool fmt)
     {
         switch (item->type & 255)
         {
@@ -375,7 +375,7 @@ internal partial class Module1
                 Write(text, "[");
                 for (cJSON* child = item->child; child != null; child = child->next)
                 {
-                    PrintValue(text, child, depth + 1, fmt);
+                    WriteValue(text, child, depth + 1, fmt);
                     if (child->next != null)
                     {
                         Write(text, fmt ? ", " : ",");
@@ -390,7 +390,7 @@ internal partial class Module1
                     Write(text, fmt ? new string('\t', depth + 1) : "");
                     WriteQuoted(text, child->@string);
                     Write(text, fmt ? ":\t" : ":");
-                    PrintValue(text, child, depth + 1, fmt);
+                    WriteValue(text, child, depth + 1, fmt);
                     Write(text, child->next != null ? "," : "");
                     Write(text, fmt ? "\n" : "");
                 }
@@ -443,9 +443,9 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// print_string_ptr: a quoted, escaped copy of str in memory from MallocHook.
+    /// A quoted, escaped copy of str in memory from MallocHook.
     /// </summary>
-    internal static unsafe sbyte* ali(sbyte* str)
+    internal static unsafe sbyte* PrintQuotedString(sbyte* str)
     {
         var text = new MemoryStream();
         WriteQuoted(text, str);
@@ -453,9 +453,9 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// cJSON_strdup: a copy of str in memory from MallocHook.
+    /// A copy of str in memory from MallocHook.
     /// </summary>
-    internal static unsafe sbyte* alc(sbyte* str)
+    internal static unsafe sbyte* DuplicateString(sbyte* str)
     {
         uint length = strlen(str) + 1;
         sbyte* copy = (sbyte*)MallocHook(length);

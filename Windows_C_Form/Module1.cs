@@ -94,83 +94,83 @@ internal partial class Module1 {
     /// </summary>
     [System.Runtime.InteropServices.DllImport("MSVCR100.dll", EntryPoint = "strncmp", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe int strncmp(sbyte* p0, sbyte* p1, uint p2);
+    internal static extern unsafe int strncmp(sbyte* string1, sbyte* string2, uint count);
 
     [System.Runtime.InteropServices.DllImport("MSVCR100.dll", EntryPoint = "free", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void free(void* p0);
+    internal static extern unsafe void free(void* memblock);
 
     [System.Runtime.InteropServices.DllImport("MSVCR100.dll", EntryPoint = "malloc", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void* malloc(uint p0);
+    internal static extern unsafe void* malloc(uint size);
 
     [System.Runtime.InteropServices.DllImport("MSVCR100.dll", EntryPoint = "tolower", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern int tolower(int p0);
+    internal static extern int tolower(int c);
 
     [System.Runtime.InteropServices.DllImport("MSVCR100.dll", EntryPoint = "vsprintf_s", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe int vsprintf_s(sbyte* p0, uint p1, sbyte* p2, System.ArgIterator p3);
+    internal static extern unsafe int vsprintf_s(sbyte* buffer, uint numberOfElements, sbyte* format, System.ArgIterator argptr);
 
     [System.Runtime.InteropServices.DllImport("MSVCR100.dll", EntryPoint = "strcpy_s", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe int strcpy_s(sbyte* p0, uint p1, sbyte* p2);
+    internal static extern unsafe int strcpy_s(sbyte* dest, uint destSize, sbyte* src);
 
     [System.Runtime.InteropServices.DllImport("KERNEL32.dll", EntryPoint = "CreateFileW", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void* CreateFileW(char* p0, uint p1, uint p2, _SECURITY_ATTRIBUTES* p3, uint p4, uint p5, void* p6);
+    internal static extern unsafe void* CreateFileW(char* lpFileName, uint dwDesiredAccess, uint dwShareMode, _SECURITY_ATTRIBUTES* lpSecurityAttributes, uint dwCreationDisposition, uint dwFlagsAndAttributes, void* hTemplateFile);
 
     [System.Runtime.InteropServices.DllImport("KERNEL32.dll", EntryPoint = "CloseHandle", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe int CloseHandle(void* p0);
+    internal static extern unsafe int CloseHandle(void* hObject);
 
     [System.Runtime.InteropServices.DllImport("KERNEL32.dll", EntryPoint = "CreateProcessW", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe int CreateProcessW(char* p0, char* p1, _SECURITY_ATTRIBUTES* p2, _SECURITY_ATTRIBUTES* p3, int p4, uint p5, void* p6, char* p7, _STARTUPINFOW* p8, _PROCESS_INFORMATION* p9);
+    internal static extern unsafe int CreateProcessW(char* lpApplicationName, char* lpCommandLine, _SECURITY_ATTRIBUTES* lpProcessAttributes, _SECURITY_ATTRIBUTES* lpThreadAttributes, int bInheritHandles, uint dwCreationFlags, void* lpEnvironment, char* lpCurrentDirectory, _STARTUPINFOW* lpStartupInfo, _PROCESS_INFORMATION* lpProcessInformation);
 
     [System.Runtime.InteropServices.DllImport("KERNEL32.dll", EntryPoint = "ReadFile", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe int ReadFile(void* p0, void* p1, uint p2, uint* p3, _OVERLAPPED* p4);
+    internal static extern unsafe int ReadFile(void* hFile, void* lpBuffer, uint nNumberOfBytesToRead, uint* lpNumberOfBytesRead, _OVERLAPPED* lpOverlapped);
 
     [System.Runtime.InteropServices.DllImport("KERNEL32.dll", EntryPoint = "WriteFile", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe int WriteFile(void* p0, void* p1, uint p2, uint* p3, _OVERLAPPED* p4);
+    internal static extern unsafe int WriteFile(void* hFile, void* lpBuffer, uint nNumberOfBytesToWrite, uint* lpNumberOfBytesWritten, _OVERLAPPED* lpOverlapped);
 
     [System.Runtime.InteropServices.DllImport("KERNEL32.dll", EntryPoint = "Sleep", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern void Sleep(uint p0);
+    internal static extern void Sleep(uint dwMilliseconds);
 
     [System.Runtime.InteropServices.DllImport("MSVCR100.dll", EntryPoint = "wcscpy_s", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe int wcscpy_s(char* p0, uint p1, char* p2);
+    internal static extern unsafe int wcscpy_s(char* dest, uint destSize, char* src);
 
     [System.Runtime.InteropServices.DllImport("MSVCR100.dll", EntryPoint = "wcscat_s", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe int wcscat_s(char* p0, uint p1, char* p2);
+    internal static extern unsafe int wcscat_s(char* dest, uint destSize, char* src);
 
     [System.Runtime.InteropServices.DllImport("KERNEL32.dll", EntryPoint = "GetCurrentDirectoryW", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe uint GetCurrentDirectoryW(uint p0, char* p1);
+    internal static extern unsafe uint GetCurrentDirectoryW(uint nBufferLength, char* lpBuffer);
 
     [System.Runtime.InteropServices.DllImport("KERNEL32.dll", EntryPoint = "WideCharToMultiByte", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe int WideCharToMultiByte(uint p0, uint p1, char* p2, int p3, sbyte* p4, int p5, sbyte* p6, int* p7);
+    internal static extern unsafe int WideCharToMultiByte(uint CodePage, uint dwFlags, char* lpWideCharStr, int cchWideChar, sbyte* lpMultiByteStr, int cbMultiByte, sbyte* lpDefaultChar, int* lpUsedDefaultChar);
 
     [System.Runtime.InteropServices.DllImport("MSVCR100.dll", EntryPoint = "strlen", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe uint strlen(sbyte* p0);
+    internal static extern unsafe uint strlen(sbyte* str);
 
     [System.Runtime.InteropServices.DllImport("MSVCR100.dll", EntryPoint = "memcpy", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void* memcpy(void* p0, void* p1, uint p2);
+    internal static extern unsafe void* memcpy(void* dest, void* src, uint count);
 
     [System.Runtime.InteropServices.DllImport("MSVCR100.dll", EntryPoint = "strcmp", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe int strcmp(sbyte* p0, sbyte* p1);
+    internal static extern unsafe int strcmp(sbyte* string1, sbyte* string2);
 
     [System.Runtime.InteropServices.DllImport("MSVCR100.dll", EntryPoint = "memmove", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void* memmove(void* p0, void* p1, uint p2);
+    internal static extern unsafe void* memmove(void* dest, void* src, uint count);
 
     /// <summary>
     /// Case-insensitive strcmp with null handling: both null gives 0, and one null side gives 1
@@ -238,60 +238,60 @@ internal partial class Module1 {
         scale = 0;
         exponent = 0;
         exponentSign = 1;
-        if (*num == 45)
+        if (*num == '-')
         {
             sign = -1;
-            num = (sbyte*)((nint)num + 1);
+            num++;
         }
-        if (*num == 48)
+        if (*num == '0')
         {
-            num = (sbyte*)((nint)num + 1);
+            num++;
         }
         digit = *num;
-        if (digit >= 49 && digit <= 57)
+        if (digit >= '1' && digit <= '9')
         {
             do
             {
-                value = digit - 48 + value * 10;
-                num = (sbyte*)((nint)num + 1);
+                value = digit - '0' + value * 10;
+                num++;
                 digit = *num;
-            } while (digit >= 48 && digit <= 57);
+            } while (digit >= '0' && digit <= '9');
         }
-        if (*num == 46 && num[1] >= 48 && num[1] <= 57)
+        if (*num == '.' && num[1] >= '0' && num[1] <= '9')
         {
-            num = (sbyte*)((nint)num + 1);
+            num++;
             digit = *num;
             do
             {
-                value = digit - 48 + value * 10;
-                num = (sbyte*)((nint)num + 1);
+                value = digit - '0' + value * 10;
+                num++;
                 scale = scale - 1;
                 digit = *num;
-            } while (digit >= 48 && digit <= 57);
+            } while (digit >= '0' && digit <= '9');
         }
         current = *num;
-        if (current == 101 || current == 69)
+        if (current == 'e' || current == 'E')
         {
-            num = (sbyte*)((nint)num + 1);
+            num++;
             exponentSignChar = *num;
-            if (exponentSignChar == 43)
+            if (exponentSignChar == '+')
             {
-                num = (sbyte*)((nint)num + 1);
+                num++;
             }
-            else if (exponentSignChar == 45)
+            else if (exponentSignChar == '-')
             {
                 exponentSign = -1;
-                num = (sbyte*)((nint)num + 1);
+                num++;
             }
             current = *num;
-            if (current >= 48)
+            if (current >= '0')
             {
-                while (current <= 57)
+                while (current <= '9')
                 {
-                    exponent = current + exponent * 10 - 48;
-                    num = (sbyte*)((nint)num + 1);
+                    exponent = current + exponent * 10 - '0';
+                    num++;
                     current = *num;
-                    if (current < 48)
+                    if (current < '0')
                     {
                         break;
                     }
@@ -299,17 +299,17 @@ internal partial class Module1 {
             }
         }
         // The mantissa is accumulated as an integer and scaled once at the end. The double goes to
-        // valuedouble, a truncated int copy to valueint, and type tag 3 (number) to type.
+        // valuedouble, a truncated int copy to valueint, and cJSON_Number to type.
         value = System.Math.Pow(10, exponentSign * exponent + scale) * (sign * value);
         item->valuedouble = value;
         item->valueint = (int)value;
-        item->type = 3;
+        item->type = cJSON_Number;
         return num;
     }
 
     internal static unsafe sbyte* GetItemValueString(cJSON* item)
     {
-        return ali(item->valuestring);
+        return PrintQuotedString(item->valuestring);
     }
 
     /// <summary>
@@ -322,7 +322,7 @@ internal partial class Module1 {
         {
             while (*@in != 0 && (byte)(*@in) <= 32u)
             {
-                @in = (sbyte*)((nint)@in + 1);
+                @in++;
                 if (@in == null)
                 {
                     break;
@@ -337,12 +337,12 @@ internal partial class Module1 {
     /// </summary>
     internal static unsafe sbyte* cJSON_Print(cJSON* item)
     {
-        return alm(item, 0, 1);
+        return PrintValue(item, 0, 1);
     }
 
     internal static unsafe sbyte* cJSON_PrintUnformatted(cJSON* item)
     {
-        return alm(item, 0, 0);
+        return PrintValue(item, 0, 0);
     }
 
     /// <summary>
@@ -355,8 +355,8 @@ internal partial class Module1 {
         int count = 0;
         while (child != null)
         {
-            count = count + 1;
-            child = *(cJSON**)child;
+            count++;
+            child = child->next;
         }
         return count;
     }
@@ -369,8 +369,8 @@ internal partial class Module1 {
         cJSON* child = array->child;
         while (child != null && item > 0)
         {
-            item = item - 1;
-            child = *(cJSON**)child;
+            item--;
+            child = child->next;
         }
         return child;
     }
@@ -384,7 +384,7 @@ internal partial class Module1 {
         cJSON* child = @object->child;
         while (child != null && CompareIgnoreCase(child->@string, @string) != 0)
         {
-            child = *(cJSON**)child;
+            child = child->next;
         }
         return child;
     }
@@ -395,7 +395,7 @@ internal partial class Module1 {
     /// </summary>
     internal static unsafe void LinkSiblingItems(cJSON* prev, cJSON* item)
     {
-        *(cJSON**)prev = item;
+        prev->next = item;
         item->prev = prev;
     }
 
@@ -412,11 +412,11 @@ internal partial class Module1 {
         }
         else
         {
-            while (*(cJSON**)child != null)
+            while (child->next != null)
             {
-                child = *(cJSON**)child;
+                child = child->next;
             }
-            *(cJSON**)child = item;
+            child->next = item;
             item->prev = child;
         }
     }
@@ -436,8 +436,8 @@ internal partial class Module1 {
         cJSON* child = @object->child;
         while (child != null && CompareIgnoreCase(child->@string, @string) != 0)
         {
-            index = index + 1;
-            child = *(cJSON**)child;
+            index++;
+            child = child->next;
         }
         if (child != null)
         {
@@ -461,12 +461,12 @@ internal partial class Module1 {
         cJSON* child = @object->child;
         while (child != null && CompareIgnoreCase(child->@string, @string) != 0)
         {
-            index = index + 1;
-            child = *(cJSON**)child;
+            index++;
+            child = child->next;
         }
         if (child != null)
         {
-            newitem->@string = alc(@string);
+            newitem->@string = DuplicateString(@string);
             cJSON_ReplaceItemInArray(@object, index, newitem);
         }
     }
@@ -491,17 +491,17 @@ internal partial class Module1 {
         do
         {
             *jsonfileptr = *fileptr;
-            fileptr = (sbyte*)((nint)fileptr + 1);
-            if (*jsonfileptr == 92)
+            fileptr++;
+            if (*jsonfileptr == '\\')
             {
-                jsonfileptr = (sbyte*)((nint)jsonfileptr + 1);
-                *jsonfileptr = 92;
+                jsonfileptr++;
+                *jsonfileptr = (sbyte)'\\';
             }
             if (*jsonfileptr == 0)
             {
                 copying = 0;
             }
-            jsonfileptr = (sbyte*)((nint)jsonfileptr + 1);
+            jsonfileptr++;
         } while (copying == 1);
     }
 
@@ -517,7 +517,6 @@ internal partial class Module1 {
     /// Always returns false and never writes errorCode or errorString, so callers cannot rely on
     /// either output after the call.
     /// </summary>
-    [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
     internal static unsafe bool getExceptionData(int* errorCode, sbyte** errorString)
     {
         return false;
