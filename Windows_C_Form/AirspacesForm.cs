@@ -410,13 +410,13 @@ namespace Windows_C_Form
 
             // validate file
             string userLocalAppDataPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-            string inspaceDirPath = System.IO.Path.Combine(userLocalAppDataPath, @"Ascent\asp");
-            string binartPath = System.IO.Path.Combine(inspaceDirPath, Utils.GetBinaryFileName(metadata));
-            if (System.IO.File.Exists(binartPath))
+            string airspacesDirPath = System.IO.Path.Combine(userLocalAppDataPath, @"Ascent\asp");
+            string binaryPath = System.IO.Path.Combine(airspacesDirPath, Utils.GetBinaryFileName(metadata));
+            if (System.IO.File.Exists(binaryPath))
             {
                 // binary file exists (previously downloaded)
                 this.ShowControls(false, false, true, true);
-                this.VisualizeSegmentsFromBinary(binartPath);
+                this.VisualizeSegmentsFromBinary(binaryPath);
                 return;
             }
 
@@ -434,8 +434,8 @@ namespace Windows_C_Form
         /// <summary>
         /// Visualizes internal format binary file segments from the specified bin.
         /// </summary>
-        /// <param name="binartPath">Path to the binary file.</param>
-        private void VisualizeSegmentsFromBinary(string binartPath)
+        /// <param name="binaryPath">Path to the binary file.</param>
+        private void VisualizeSegmentsFromBinary(string binaryPath)
         {
             // clear all segments on the map
             this.segmentsOverlay.Polygons.Clear();
@@ -444,7 +444,7 @@ namespace Windows_C_Form
 
             // parse binary file 
             Internal.Metadata metadata;
-            var segments = InternalFormatReader.ReadInternalFormat(binartPath, out metadata);
+            var segments = InternalFormatReader.ReadInternalFormat(binaryPath, out metadata);
 
             // visualize binary segments in Web Mercator projection
             var line = new System.Drawing.Pen(System.Drawing.Color.Blue, 1.0F);
@@ -586,11 +586,11 @@ namespace Windows_C_Form
 
             // store to according to metadata binary file name in corresponding user AppLocal app data directory
             string userLocalAppDataPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-            string inspaceDirPath = System.IO.Path.Combine(userLocalAppDataPath, @"Ascent\asp");
-            System.IO.Directory.CreateDirectory(inspaceDirPath);
+            string airspacesDirPath = System.IO.Path.Combine(userLocalAppDataPath, @"Ascent\asp");
+            System.IO.Directory.CreateDirectory(airspacesDirPath);
 
-            string binartPath = System.IO.Path.Combine(inspaceDirPath, Utils.GetBinaryFileName(metadata));
-            System.IO.File.Move(tempPath, binartPath);
+            string binaryPath = System.IO.Path.Combine(airspacesDirPath, Utils.GetBinaryFileName(metadata));
+            System.IO.File.Move(tempPath, binaryPath);
 
             return metadata;
         }
@@ -720,9 +720,9 @@ namespace Windows_C_Form
                 this.ShowControls(false, false, true, true);
 
                 string userLocalAppDataPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-                string inspaceDirPath = System.IO.Path.Combine(userLocalAppDataPath, @"Ascent\asp");
-                string binartPath = System.IO.Path.Combine(inspaceDirPath, Utils.GetBinaryFileName(metadata));
-                this.VisualizeSegmentsFromBinary(binartPath);
+                string airspacesDirPath = System.IO.Path.Combine(userLocalAppDataPath, @"Ascent\asp");
+                string binaryPath = System.IO.Path.Combine(airspacesDirPath, Utils.GetBinaryFileName(metadata));
+                this.VisualizeSegmentsFromBinary(binaryPath);
             }
             else
             {
@@ -741,7 +741,6 @@ namespace Windows_C_Form
         /// Clean up any resources being used.
         /// </summary>
         /// <param name="disposing">true if managed resources should be disposed; otherwise, false.</param>
-        [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
         protected override void Dispose(bool disposing)
         {
             if (disposing)

@@ -211,8 +211,7 @@ namespace Windows_C_Form
 			ResumeLayout(false);
 			PerformLayout();
 		}
-		[global::System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-		protected override void Dispose([global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing)
+		protected override void Dispose(bool disposing)
 		{
 			// Container disposal runs inside try so base.Dispose still runs if it throws.
 			if (disposing)
@@ -232,13 +231,12 @@ namespace Windows_C_Form
 		private void InitializeComponent_Dispose()
 		{
 			global::System.ComponentModel.Container container = this.components;
-			// components is never assigned in the shown code, so this returns early unless it is
-			// set elsewhere.
+			// components is never assigned, so this returns at once.
 			if (container == null)
 			{
 				return;
 			}
-			((global::System.IDisposable)container).Dispose();
+			container.Dispose();
 		}
 		public string FirmwareVersion
 		{
@@ -286,12 +284,10 @@ namespace Windows_C_Form
 		}
 		public bool DeviceConnected
 		{
-			[return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
 			get
 			{
 				return this.deviceConnected;
 			}
-			[param: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
 			set
 			{
 				this.deviceConnected = value;
@@ -299,12 +295,10 @@ namespace Windows_C_Form
 		}
 		public bool UpgradeInfoAvailable
 		{
-			[return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
 			get
 			{
 				return this.upgradeInfoAvailable;
 			}
-			[param: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
 			set
 			{
 				this.upgradeInfoAvailable = value;
@@ -312,12 +306,10 @@ namespace Windows_C_Form
 		}
 		public bool FirmwareUpdateAvailable
 		{
-			[return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
 			get
 			{
 				return this.firmwareUpdateAvailable;
 			}
-			[param: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
 			set
 			{
 				this.firmwareUpdateAvailable = value;
@@ -325,12 +317,10 @@ namespace Windows_C_Form
 		}
 		public bool SoftwareUpdateAvailable
 		{
-			[return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
 			get
 			{
 				return this.softwareUpdateAvailable;
 			}
-			[param: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
 			set
 			{
 				this.softwareUpdateAvailable = value;
@@ -338,12 +328,10 @@ namespace Windows_C_Form
 		}
 		public bool BetaMode
 		{
-			[return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
 			get
 			{
 				return this.betaMode;
 			}
-			[param: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
 			set
 			{
 				this.betaMode = value;
@@ -373,12 +361,10 @@ namespace Windows_C_Form
 		}
 		public bool FirmwareUpdateAvailableBeta
 		{
-			[return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
 			get
 			{
 				return this.firmwareUpdateAvailableBeta;
 			}
-			[param: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
 			set
 			{
 				this.firmwareUpdateAvailableBeta = value;
@@ -386,24 +372,22 @@ namespace Windows_C_Form
 		}
 		public bool SoftwareUpdateAvailableBeta
 		{
-			[return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
 			get
 			{
 				return this.softwareUpdateAvailableBeta;
 			}
-			[param: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
 			set
 			{
 				this.softwareUpdateAvailableBeta = value;
 			}
 		}
 		/// <summary>
-		/// If InitializeComponent or the defaults throw, the flag stays false and the partly built
+		/// If InitializeComponent or the defaults throw, initialized stays false and the partly built
 		/// form is disposed before the exception leaves the constructor.
 		/// </summary>
 		public UpgradeDlg()
 		{
-			bool flag = false;
+			bool initialized = false;
 			try
 			{
 				this.InitializeComponent();
@@ -411,11 +395,11 @@ namespace Windows_C_Form
 				this.FirmwareUpdateAvailable = false;
 				this.DeviceConnected = false;
 				this.dlgResult = UpgradeDlgResult.NoUpgrade;
-				flag = true;
+				initialized = true;
 			}
 			finally
 			{
-				if (!flag)
+				if (!initialized)
 				{
 					base.Dispose(true);
 				}
@@ -444,14 +428,14 @@ namespace Windows_C_Form
 		}
 		public void Repopulate()
 		{
-			string text = "Current version {0} is already installed";
-			string text2;
-			string format;
-			string format2;
+			string installedFormat = "Current version {0} is already installed";
+			string newVersion;
+			string softwareFormat;
+			string firmwareFormat;
 			if (this.BetaMode)
 			{
-				format = "New Beta PC Software Available {0} → {1}";
-				format2 = "Vario Beta Firmware Update Available {0} → {1}";
+				softwareFormat = "New Beta PC Software Available {0} → {1}";
+				firmwareFormat = "Vario Beta Firmware Update Available {0} → {1}";
 				// In beta mode the beta flags overwrite the normal availability flags and are not
 				// restored, so a later non-beta Repopulate still sees the beta values.
 				this.SoftwareUpdateAvailable = this.SoftwareUpdateAvailableBeta;
@@ -462,8 +446,8 @@ namespace Windows_C_Form
 			}
 			else
 			{
-				format = "New PC Software Available {0} → {1}";
-				format2 = "Vario Firmware Update Available {0} → {1}";
+				softwareFormat = "New PC Software Available {0} → {1}";
+				firmwareFormat = "Vario Firmware Update Available {0} → {1}";
 				this.rBtnInstallApp.Text = "Download PC Installation Software";
 				this.rBtnInstallFWAuto.Text = "Download and Install Vario Firmware";
 				this.Text = "Upgrade";
@@ -472,7 +456,7 @@ namespace Windows_C_Form
 			// and a software update is flagged.
 			this.rBtnInstallApp.Enabled = false;
 			this.lbl1InstallApp.Enabled = false;
-			this.lbl1InstallApp.Text = string.Format(text, this.AscentControlVersion);
+			this.lbl1InstallApp.Text = string.Format(installedFormat, this.AscentControlVersion);
 			this.lbl2InstallApp.Visible = false;
 			if (this.UpgradeInfoAvailable)
 			{
@@ -482,19 +466,19 @@ namespace Windows_C_Form
 					this.lbl1InstallApp.Enabled = true;
 					if (this.BetaMode)
 					{
-						text2 = this.NewAscentControlVersionBeta;
+						newVersion = this.NewAscentControlVersionBeta;
 					}
 					else
 					{
-						text2 = this.NewAscentControlVersion;
+						newVersion = this.NewAscentControlVersion;
 					}
 					// Example: installed "1.2" and offered "1.3" give "New PC Software Available
 					// 1.2 → 1.3".
-					this.lbl1InstallApp.Text = string.Format(format, this.AscentControlVersion, text2);
+					this.lbl1InstallApp.Text = string.Format(softwareFormat, this.AscentControlVersion, newVersion);
 				}
 				else
 				{
-					this.lbl1InstallApp.Text = string.Format(text, this.AscentControlVersion);
+					this.lbl1InstallApp.Text = string.Format(installedFormat, this.AscentControlVersion);
 				}
 			}
 			else
@@ -518,17 +502,17 @@ namespace Windows_C_Form
 						this.lbl1InstallFWAuto.Enabled = true;
 						if (this.BetaMode)
 						{
-							text2 = this.NewFirmwareVersionBeta;
+							newVersion = this.NewFirmwareVersionBeta;
 						}
 						else
 						{
-							text2 = this.NewFirmwareVersion;
+							newVersion = this.NewFirmwareVersion;
 						}
-						this.lbl1InstallFWAuto.Text = string.Format(format2, this.FirmwareVersion, text2);
+						this.lbl1InstallFWAuto.Text = string.Format(firmwareFormat, this.FirmwareVersion, newVersion);
 					}
 					else
 					{
-						this.lbl1InstallFWAuto.Text = string.Format(text, this.FirmwareVersion);
+						this.lbl1InstallFWAuto.Text = string.Format(installedFormat, this.FirmwareVersion);
 					}
 				}
 				else
