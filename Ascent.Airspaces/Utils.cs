@@ -17,9 +17,9 @@ namespace Ascent.Airspaces
         /// Must build the same name as Service_ConvertToInternal: name + upper-case hex hash +
         /// ".as".
         /// </summary>
-        public static string GetBinaryFileName(string orignalName, byte[] hash)
+        public static string GetBinaryFileName(string originalName, byte[] hash)
         {
-            return  orignalName + BitConverter.ToString(hash).Replace("-", string.Empty) + ".as";
+            return  originalName + BitConverter.ToString(hash).Replace("-", string.Empty) + ".as";
         }
 
         /// <summary>

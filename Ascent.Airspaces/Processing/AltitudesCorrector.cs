@@ -51,8 +51,7 @@ namespace Ascent.Airspaces.Processing
 		/// <returns>Status message</returns>
 		public static string Correct(OpenAir.OpenAir.AirspaceSegment segment)
 		{
-			string error = ProcessSegment(segment);
-			return error;
+			return ProcessSegment(segment);
 		}
 
 		/// <summary>
@@ -67,9 +66,9 @@ namespace Ascent.Airspaces.Processing
 			var simplification = new DouglasPeuckerSimplification(100d);
 
 				// 100 meters seems to produce a rather nice result
-			var simplifiedPoligon = simplification.SimplifyPolyline((segment as Polygon).Points);
+			var simplifiedPolygon = simplification.SimplifyPolyline((segment as Polygon).Points);
 			var sb = new StringBuilder();
-			foreach (LatLong point in simplifiedPoligon)
+			foreach (LatLong point in simplifiedPolygon)
 			{
 				sb.AppendFormat(CultureInfo.InvariantCulture, "{0},{1}|", point.Latitude, point.Longitude);
 			}
@@ -131,19 +130,19 @@ namespace Ascent.Airspaces.Processing
 					if (String.IsNullOrEmpty(query))
 						return "Segment is not polygon";
 
-					var httpSc = WebRequest.Create(query) as HttpWebRequest;
-					httpSc.Timeout = 20000;
-					httpSc.Method = "GET";
+					var request = WebRequest.Create(query) as HttpWebRequest;
+					request.Timeout = 20000;
+					request.Method = "GET";
 
 					try
 					{
-						using (Stream stream = httpSc.GetResponse().GetResponseStream())
+						using (Stream stream = request.GetResponse().GetResponseStream())
 						using (StreamReader reader = new StreamReader(stream))
 						{
 							var jsonValue = JObject.Parse(reader.ReadToEnd());
-							var scoringRes = jsonValue.ToObject<APIResultObject.RootObject>();
+							var elevations = jsonValue.ToObject<APIResultObject.RootObject>();
 
-							result = scoringRes.status;
+							result = elevations.status;
 							// Any non-OK status from the service is returned as the message and
 							// the altitudes stay as converted so far.
 							if (!result.Equals("OK")) return result;
@@ -151,8 +150,8 @@ namespace Ascent.Airspaces.Processing
 							// The ceiling uses the highest terrain and the floor the lowest, so
 							// the resulting sea-level volume covers the whole area: a 500 m
 							// ceiling over terrain from 300 to 900 m becomes 1400 m.
-							float maxElevation = scoringRes.results.Max(r => r.elevation);
-							float minElevation = scoringRes.results.Min(r => r.elevation);
+							float maxElevation = elevations.results.Max(r => r.elevation);
+							float minElevation = elevations.results.Min(r => r.elevation);
 
 							// Terrain below sea level is clamped to 0, so a floor is never lowered
 							// under its stated height.
