@@ -171,12 +171,14 @@ namespace Windows_C_Form
             }
             catch (WebException ex)
             {
+                File.Delete(firmwarePath);
                 MessageBox.Show("The firmware could not be downloaded:\n" + ex.Message, " Error!", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return;
             }
 
             Module1.sendFirmwareWrite(firmwarePath);
             Module1.getResponseData();
+            File.Delete(firmwarePath);
             if (Module1.getErrorResponse() != 0)
             {
                 MessageBox.Show("An error occurred during upgrading the firmware.\nPlease make sure the device is connected and try again", " Error!", MessageBoxButtons.OK, MessageBoxIcon.Error);

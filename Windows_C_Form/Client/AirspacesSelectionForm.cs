@@ -132,16 +132,18 @@ namespace Ascent.Airspaces.Client
             string binaryPath = Path.GetTempFileName();
             try
             {
-                InternalFormatWriter.WriteOpenAirToInternalFormat(this.txtFileName.Text, Path.GetFileName(this.txtFileName.Text), binaryPath, this.txtComments.Text, out byte[] hash);
+                InternalFormatWriter.WriteOpenAirToInternalFormat(this.txtFileName.Text, Path.GetFileName(this.txtFileName.Text), binaryPath, this.txtComments.Text, out _);
             }
             catch (Exception ex)
             {
+                File.Delete(binaryPath);
                 MessageBox.Show("The file could not be converted:\n" + ex.Message, " Error!", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return;
             }
 
             Module1.sendAirspacesWrite(binaryPath);
             Module1.getResponseData();
+            File.Delete(binaryPath);
             if (Module1.getErrorResponse() != 0)
             {
                 MessageBox.Show("An error occurred during uploading airspaces data.\nPlease make sure the device is connected and try again", " Error!", MessageBoxButtons.OK, MessageBoxIcon.Error);
